@@ -1,0 +1,8 @@
+namespace App2
+{
+    public class AepsBIOMATRICKYC
+    {
+        public string aadhaarnumber;
+        public CaptureResponse captureResponse;
+    }
+}
