@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 public class JobTests
@@ -23,9 +25,38 @@ public class JobTests
         return phone.StandardOutput.ReadToEnd();
     }
 
+    static string FreeAddress()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return $"http://127.0.0.1:{port}/";
+    }
+
     [Fact]
     public void LaunchShowsBothPagesAndTheRendererSetsUpTheWebView()
     {
         Assert.Matches("ContentPage \"Web\"\n    WebView about:blank\n.*\\{\"JavaScriptEnabled\":true,\"DomStorageEnabled\":true,.*\"GeolocationEnabled\":true,\"Plugins\":\"On\"}, chrome client MyWebChromeClient\n  AEPSKYC", Launch(""));
+    }
+
+    [Theory]
+    [InlineData("123456789012", "ok", "Toast: Success\nAlert: Success ! KYC done for Aadhaar XXXX XXXX 9012 [OK]", "{\"aadhaarnumber\":\"123456789012\",\"captureResponse\":{\"ci\":")]
+    [InlineData("12345678901", "ok", "Alert: Error ! Aadhaar number must be 12 digits [OK]", "{\"aadhaarnumber\":\"12345678901\"")]
+    [InlineData("123456789012", "poor", "Alert: Failed ! Poor quality capture [OK]", "\"errCode\":\"730\",\"errInfo\":\"Poor quality capture\"")]
+    [InlineData("123456789012", "cancel Device not ready", "Toast: Fingerprint capture failed: Device not ready\n", "")]
+    [InlineData("123456789012", "ok", "Toast: Success\nAlert: Exception ! Connection refused", "", false)]
+    public void KycShowsTheServiceAnswer(string aadhaarnumber, string capture, string shown, string posted, bool serverUp = true)
+    {
+        var address = FreeAddress();
+        using var server = Start("AepsServer", address);
+        server.StandardOutput.ReadLine();
+        if (!serverUp) { server.Kill(); server.WaitForExit(); }
+        var output = Launch($"kyc {aadhaarnumber}\nrd {capture}\n", address + "kyc");
+        server.Kill();
+        var log = server.StandardOutput.ReadToEnd();
+        Assert.Contains(shown, output);
+        Assert.Equal(posted == "", log == "");
+        Assert.Contains(posted, log);
     }
 }
