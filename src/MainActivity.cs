@@ -74,7 +74,9 @@ namespace App2.Droid
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent intent)
         {
-           if( resultCode == Result.Ok && requestCode != fingerprintstatus)
+            resultCallbackvalue?.Invoke(requestCode, resultCode, intent);
+            resultCallbackvalue = null;
+           if( resultCode == Result.Ok && requestCode != fingerprintstatus && intent?.Data != null)
             {
 
                 if (intent != null && intent.Data != null && mUploadCallbackAboveL == null)

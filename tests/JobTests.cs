@@ -3,6 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Android.App;
+using Android.Content;
+using App2.Droid;
 using Xunit;
 
 public class JobTests
@@ -58,5 +62,42 @@ public class JobTests
         Assert.Contains(shown, output);
         Assert.Equal(posted == "", log == "");
         Assert.Contains(posted, log);
+    }
+
+    [Theory]
+    [InlineData("gallery {0}/picked.jpg", "[file://{0}/picked.jpg]")]
+    [InlineData("photo", "[file://{0}/Pictures/MyAppFolder/IMG_")]
+    [InlineData("cancel", "null")]
+    public void FileInputGetsTheGalleryFileThePhotoOrNull(string answer, string expected)
+    {
+        File.WriteAllText(Path.Combine(storage, "picked.jpg"), "");
+        var received = Regex.Match(Launch($"file\n{string.Format(answer, storage)}\n"), "Page received: (.*)").Groups[1].Value;
+        Assert.StartsWith(string.Format(expected, storage), received);
+        Assert.True(received == "null" || File.Exists(new Uri(received.Trim('[', ']')).LocalPath));
+    }
+
+    [Fact]
+    public void CameraIsGrantedOnlyOnceTheAppHoldsItsPermission()
+    {
+        Assert.Contains("Camera request denied\nCamera request granted: android.webkit.resource.VIDEO_CAPTURE\n", Launch("camera\ngrant camera\ncamera\n"));
+    }
+
+    [Theory]
+    [InlineData("allow", "True")]
+    [InlineData("deny", "False")]
+    public void LocationAnswerReachesThePage(string answer, string allowed)
+    {
+        Assert.Contains($"Permission dialog: android.permission.ACCESS_FINE_LOCATION\nGeolocation callback: (https://page.test, {allowed}, False)", Launch($"location https://page.test\n{answer}\n"));
+    }
+
+    [Fact]
+    public void StartActivityHandsTheResultToItsCallback()
+    {
+        new Program().Launch();
+        var data = new Intent();
+        object received = null;
+        MainActivity.Instance.StartActivity(new Intent("pick"), 7, (requestCode, resultCode, intent) => received = (requestCode, resultCode, intent));
+        MainActivity.Instance.DispatchActivityResult(7, Result.Ok, data);
+        Assert.Equal((7, Result.Ok, data), received);
     }
 }
