@@ -28,7 +28,10 @@ public class Program : SynchronizationContext, IValueCallback, GeolocationPermis
         SetSynchronizationContext(phone);
         phone.Launch();
         for (string line; (line = Console.ReadLine()) != null; phone.Pump())
-            phone.Run(line.Split(' ', 2)[0], line.Substring(line.IndexOf(' ') + 1));
+        {
+            var words = line.Split(' ', 2);
+            phone.Run(words[0], words.Length > 1 ? words[1] : "");
+        }
     }
 
     // The main thread: a command waits for the app unless the app waits for the user.
@@ -62,10 +65,13 @@ public class Program : SynchronizationContext, IValueCallback, GeolocationPermis
 
     void Run(string command, string arg)
     {
-        var page = Xamarin.Forms.Application.Current.MainPage;
         switch (command)
         {
-            case "kyc": Find<Entry>(page).Text = arg; ((IButtonController)Find<Button>(page)).SendClicked(); break;
+            case "kyc":
+                var page = Xamarin.Forms.Application.Current.MainPage;
+                Find<Entry>(page).Text = arg;
+                ((IButtonController)Find<Button>(page)).SendClicked();
+                break;
             case "rd": Answer(arg.StartsWith("cancel") ? Result.Canceled : Result.Ok, Capture(arg)); break;
             case "file": web.WebChromeClient.OnShowFileChooser(web, this, null); break;
             case "gallery": Answer(Result.Ok, new Intent { Data = Android.Net.Uri.FromFile(new Java.IO.File(arg)) }); break;
