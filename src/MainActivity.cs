@@ -194,15 +194,15 @@ namespace App2.Droid
                 captureResponse.fCount = o["PidData"]["Resp"]["fCount"].ToString();
                 captureResponse.fType = o["PidData"]["Resp"]["fType"].ToString();
                 captureResponse.hmac = o["PidData"]["Hmac"].ToString();
-                captureResponse.iCount = o["PidData"]["Resp"]["fCount"].ToString();
-                captureResponse.iType = o["PidData"]["Resp"]["fType"].ToString();
+                captureResponse.iCount = o["PidData"]["Resp"]["iCount"]?.ToString();
+                captureResponse.iType = o["PidData"]["Resp"]["iType"]?.ToString();
                 captureResponse.mc = o["PidData"]["DeviceInfo"]["mc"].ToString();
                 captureResponse.mi = o["PidData"]["DeviceInfo"]["mi"].ToString();
                 captureResponse.nmPoints = o["PidData"]["Resp"]["nmPoints"].ToString();
-                captureResponse.pCount = o["PidData"]["Resp"]["fCount"].ToString();
+                captureResponse.pCount = o["PidData"]["Resp"]["pCount"]?.ToString();
                 captureResponse.Piddata = o["PidData"]["Data"]["text"].ToString();
                 captureResponse.PidDatatype = o["PidData"]["Data"]["type"].ToString();
-                captureResponse.pType = o["PidData"]["Resp"]["fType"].ToString();
+                captureResponse.pType = o["PidData"]["Resp"]["pType"]?.ToString();
                 captureResponse.qScore = o["PidData"]["Resp"]["qScore"].ToString();
                 captureResponse.rdsID = o["PidData"]["DeviceInfo"]["rdsId"].ToString();
                 captureResponse.rdsVer = o["PidData"]["DeviceInfo"]["rdsVer"].ToString();
@@ -243,7 +243,7 @@ namespace App2.Droid
                     }
                     else
                     {
-                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Failed !", oz["data"]["message"].ToString(), "OK");
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Failed !", oz["data"]?["message"]?.ToString(), "OK");
 
                     }
                 }
