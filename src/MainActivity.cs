@@ -243,7 +243,7 @@ namespace App2.Droid
                     }
                     else
                     {
-                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Failed !", oz["data"]?["message"]?.ToString(), "OK");
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Failed !", null, "OK");
 
                     }
                 }
