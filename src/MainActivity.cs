@@ -55,9 +55,6 @@ namespace App2.Droid
                allowFingerPrint(item.ToString());
             });
 
-           var initialIntent = Intent;
-            var action = initialIntent.Action;
-            var dataString = initialIntent.DataString;
            
 
             LoadApplication(new App());
@@ -152,8 +149,6 @@ namespace App2.Droid
             string PACKAGE_RDSERVICE = "in.gov.uidai.rdservice.fp.CAPTURE";
             try
             {
-                var context = Android.App.Application.Context;
-
                 string PID_OPTIONS = "<PidOptions ver=\"1.0\">" + " " + "<Opts fCount=\"1\" fType=\"2\" iCount=\"0\" pCount=\"0\" format=\"0\" pidVer=\"2.0\" timeout=\"10000\" wadh=\"E0jzJ/P8UopUHAieZn8CKqS4WPMi5ZSYXgfnlfkWjrc=\" posh=\"UNKNOWN\" env=\"P\" />" + " " + "<CustOpts><Param name=\"mantrakey\" value=\"\" /></CustOpts>" + " " + "</PidOptions>";
 
 
@@ -284,7 +279,6 @@ namespace App2.Droid
                 if (resultCode == Result.Ok )
                    {
                     dataUris = new Android.Net.Uri[] { imageUri };
-                    dataUris[0] = imageUri;
                     }
 
 
@@ -334,15 +328,13 @@ namespace App2.Droid
             Intent intentCamera = new Intent(MediaStore.ActionImageCapture);
             intentCamera.PutExtra(MediaStore.ExtraOutput, MainActivity.imageUri);
             intentCamera.PutExtra("android.intent.extras.CAMERA_FACING" , 1 );
-            var context = Android.App.Application.Context;
-            var packageName = mActivity.Application.ApplicationInfo.PackageName;
             Intent intentGal = new Intent(Intent.ActionGetContent);
             intentGal.AddCategory(Intent.CategoryOpenable);
             intentGal.SetType("image/*");
             Intent chooser = Intent.CreateChooser(intentGal, "Choose image");
             chooser.PutExtra(Intent.ExtraInitialIntents, new Intent[] { intentCamera });
          
-            ((Activity)MainActivity.Instance).StartActivityForResult(chooser, MainActivity.PHOTO_REQUEST);
+            MainActivity.Instance.StartActivityForResult(chooser, MainActivity.PHOTO_REQUEST);
             return true;
         }
 

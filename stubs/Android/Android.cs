@@ -12,11 +12,8 @@ namespace Android.App
 {
     public class ActivityAttribute : Attribute { public string Label, Icon, Theme; public bool MainLauncher; public Content.PM.ConfigChanges ConfigurationChanges; }
     public enum Result { Canceled = 0, Ok = -1 }
-    public class Application { public static Context Context; public readonly Content.PM.ApplicationInfo ApplicationInfo = new(); }
     public class Activity : Context
     {
-        public Intent Intent;
-        public readonly Application Application = new();
         public (Intent Intent, int RequestCode) Started;
         public (string[] Permissions, int RequestCode)? PermissionDialog;
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -24,7 +21,7 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults) { }
         public void StartActivityForResult(Intent intent, int requestCode) => Started = (intent, requestCode);
         public void RequestPermissions(string[] permissions, int requestCode) => PermissionDialog = (permissions, requestCode);
-        public void PerformCreate(Intent intent) { Intent = intent; OnCreate(null); }
+        public void PerformCreate() => OnCreate(null);
         public void DispatchActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
 }
@@ -34,11 +31,10 @@ namespace Android.Content
     public class Context { public static readonly HashSet<string> Granted = new(); }
     public class Intent
     {
-        public const string ActionMain = "android.intent.action.MAIN", ActionGetContent = "android.intent.action.GET_CONTENT", CategoryOpenable = "android.intent.category.OPENABLE", ExtraInitialIntents = "android.intent.extra.INITIAL_INTENTS";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT", CategoryOpenable = "android.intent.category.OPENABLE", ExtraInitialIntents = "android.intent.extra.INITIAL_INTENTS";
         public Intent(string action = null) { Action = action; }
         public string Action { get; }
         public Net.Uri Data { get; set; }
-        public string DataString => Data?.ToString();
         public string Type { get; private set; }
         public readonly List<string> Categories = new();
         public readonly Dictionary<string, object> Extras = new();
@@ -54,7 +50,6 @@ namespace Android.Content.PM
 {
     [Flags] public enum ConfigChanges { Orientation = 128, ScreenLayout = 256, UiMode = 512, ScreenSize = 1024, SmallestScreenSize = 2048 }
     public enum Permission { Granted = 0, Denied = -1 }
-    public class ApplicationInfo { public string PackageName; }
 }
 
 namespace Android.Runtime { public class GeneratedEnumAttribute : Attribute { } }

@@ -51,7 +51,7 @@ public class Program : SynchronizationContext, IValueCallback, GeolocationPermis
     public void Launch()
     {
         activity = (Activity)Activator.CreateInstance(typeof(App2.App).Assembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
-        activity.PerformCreate(new Intent(Intent.ActionMain));
+        activity.PerformCreate();
         Show(Xamarin.Forms.Application.Current.MainPage, "");
     }
 
