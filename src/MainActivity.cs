@@ -170,7 +170,7 @@ namespace App2.Droid
         {
             try
             {
-                var m1 = new MySession();
+                var session = new MySession();
 
                 var captureResponse = new CaptureResponse();
 
@@ -209,27 +209,27 @@ namespace App2.Droid
 
                 aepmdata.captureResponse = captureResponse;
 
-                string result = await APIController.CallAPI_POSTMethod(m1.aepsurl, JsonConvert.SerializeObject(aepmdata));
+                string result = await APIController.CallAPI_POSTMethod(session.aepsurl, JsonConvert.SerializeObject(aepmdata));
 
-                JObject oz = JObject.Parse(result);
-
-
+                JObject response = JObject.Parse(result);
 
 
-                if (oz["statuscode"].ToString() == "TXN")
+
+
+                if (response["statuscode"].ToString() == "TXN")
                 {
-                    if (oz["data"] != null)
+                    if (response["data"] != null)
                     {
 
-                        if (Convert.ToBoolean(oz["data"]["status"].ToString()))
+                        if (Convert.ToBoolean(response["data"]["status"].ToString()))
                         {
-                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Success !", oz["data"]["message"].ToString(), "OK");
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Success !", response["data"]["message"].ToString(), "OK");
 
 
                         }
                         else
                         {
-                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Failed !", oz["data"]["message"].ToString(), "OK");
+                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Failed !", response["data"]["message"].ToString(), "OK");
 
 
 
@@ -242,9 +242,9 @@ namespace App2.Droid
 
                     }
                 }
-                if (oz["statuscode"].ToString() == "ERR")
+                if (response["statuscode"].ToString() == "ERR")
                 {
-                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error !", oz["data"].ToString(), "OK");
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error !", response["data"].ToString(), "OK");
 
                 }
 
